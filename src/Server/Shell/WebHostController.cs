@@ -1,0 +1,174 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Threading;
+using Oblatix.ManicTime.Server;
+using Oblatix.ManicTime.Server.Host.WindowsService;
+using Oblatix.ManicTime.Server.Web;
+using Oblatix.ManicTime.Shared;
+using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.ConsoleWriting;
+using Oblatix.ManicTime.Shared.Logging;
+using Oblatix.ManicTime.Shared.Logging.LogEntries;
+using Oblatix.ManicTime.Shared.Profiling;
+using Oblatix.ManicTime.Shared.Runtime;
+using Oblatix.ManicTime.Shared.Screenshots;
+using Oblatix.ManicTime.Shared.StartupServices;
+using Oblatix.ManicTime.Shared.SystemInformation;
+using JetBrains.Annotations;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Server.Shell
+{
+	public class WebHostController
+	{
+		private readonly GlobalAppSettings _appSettings;
+		private readonly FileLoggerWriter _fileLoggerWriter;
+		private readonly Func<TimeSpan> _getAppTime;
+		private readonly ServerRuntimeContext _runtimeContext;
+
+		private IServiceProvider _serviceProvider;
+		private IWebHost _webHost;
+		private StartupServiceController _startupServiceController;
+
+		public WebHostController(
+			GlobalAppSettings appSettings,
+			FileLoggerWriter fileLoggerWriter,
+			[NotNull] Func<TimeSpan> getAppTime,
+			[NotNull] ServerRuntimeContext runtimeContext)
+		{
+			_appSettings = appSettings;
+			_fileLoggerWriter = fileLoggerWriter;
+			_getAppTime = getAppTime;
+			_runtimeContext = runtimeContext;
+		}
+
+		public void Stop(string reason)
+		{
+			try
+			{
+				using (Profiler.NewTask("WebHostController.Stop"))
+				{
+					ExecuteAndLogError(() =>
+					{
+						if (_webHost == null)
+						{
+							ApplicationLog.WriteInfo("Stopping server (" + reason + ")...");
+						}
+						else
+						{
+							_webHost.Stop(reason);
+						}
+					});
+					ExecuteAndLogError(() =>
+					{
+						if (_webHost is IDisposable disposableWebHost)
+						{
+							disposableWebHost.Dispose();
+							_webHost = null;
+						}
+					});
+
+					ExecuteAndLogError(() =>
+					{
+						var cancellationTokenSource = new CancellationTokenSource();
+						cancellationTokenSource.CancelAfter(TimeSpan.FromMinutes(3));
+						_startupServiceController?
+							.StopAllServicesAsync(TimeSpan.FromMinutes(1), cancellationTokenSource.Token)
+							.Wait(cancellationTokenSource.Token);
+					});
+				}
+
+				ExecuteAndLogError(() =>
+				{
+					ProfilerController.Stop(_getAppTime);
+				});
+			}
+			finally
+			{
+				ConsoleWriter.Info("ManicTime Server " + SystemInfo.Current.ApplicationVersionString + " stopped.");
+			}
+		}
+
+		private void ExecuteAndLogError(Action a)
+		{
+			try
+			{
+				a?.Invoke();
+			}
+			catch (Exception ex)
+			{
+				ApplicationLog.WriteError(ex);
+			}
+		}
+
+		public string Initialize<TStartup>(
+			ServerStartupArguments startupArguments,
+			Assembly[] additionalControllerAssemblies,
+			bool start)
+			where TStartup : class
+		{
+			if (_serviceProvider != null)
+			{
+				throw new InvalidOperationException("Already initialized.");
+			}
+
+			Directory.SetCurrentDirectory(Path.GetDirectoryName(MainAssembly.Current.Location));
+
+			if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+			{
+				WindowsServiceHelper.Initialize(_appSettings);
+			}
+
+			FileServer.Initialize(_appSettings);
+
+			IGlobalAppSettingsSnapshot serverSettingsSnapshot = _appSettings.GetSnapshot();
+
+			EnsureDirectoryExists(serverSettingsSnapshot.DataDir());
+			EnsureDirectoryExists(serverSettingsSnapshot.LogsDir());
+
+			try
+			{
+				Console.WriteLine("ManicTime Server " + SystemInfo.Current.ApplicationVersionString + " started.");
+				StorageConfigurationStartupService.DefaultProviderName = "SQLite";
+				ScreenshotStorageConfigurationService.DefaultProviderName = "LocalDisk";
+				_serviceProvider = AutofacConfiguratorFactory
+					.Create(_appSettings, startupArguments, _runtimeContext)
+					.Configure();
+				_webHost = _serviceProvider.GetRequiredService<IWebHost>();
+				_webHost.Initialize<TStartup>(additionalControllerAssemblies, _fileLoggerWriter);
+
+				return start && _webHost.Start() ? _webHost.Url : null;
+			}
+			finally
+			{
+				ApplicationLog.WriteInfo("Interactive: " + Environment.UserInteractive.ToString());
+				{
+					ApplicationLog.WriteInfo("Host environment type: " + HostEnvironment.Type.ToString());
+				}
+
+				DateTime? minActivityDate = serverSettingsSnapshot.MinActivityDate();
+				if (minActivityDate.HasValue)
+				{
+					ApplicationLog.WriteInfo("Minimum activity date: {0}", minActivityDate.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+				}
+			}
+		}
+
+		public void Shutdown()
+		{
+			ApplicationLog.WriteInfo(new ApplicationStopLogEntry());
+		}
+
+		private static void EnsureDirectoryExists([NotNull] string dir)
+		{
+			if (!Directory.Exists(dir))
+			{
+				Console.WriteLine("Creating directory: {0}", dir);
+				Directory.CreateDirectory(dir);
+			}
+		}
+	}
+}

@@ -1,0 +1,70 @@
+using System;
+using System.Runtime.Versioning;
+using System.ServiceProcess;
+using System.Threading;
+using System.Threading.Tasks;
+using Oblatix.ManicTime.Server.Host.WindowsService;
+using Oblatix.ManicTime.Shared.Logging;
+using JetBrains.Annotations;
+
+namespace Server.Shell
+{
+	/// <summary>
+	/// Windows service interface to handle service start and stop
+	/// </summary>
+	[SupportedOSPlatform("windows")]
+	public class WebHostService : ServiceBase
+	{
+		private readonly WebHostController _webHostController;
+		private readonly CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
+
+		public WebHostService(
+			[NotNull] WebHostController webHostController)
+		{
+			_webHostController = webHostController;
+
+			ServiceName = WindowsServiceHelper.ServiceName;
+		}
+
+		protected override void OnStart(string[] args)
+		{
+			Task.Run(() =>
+			{
+				try
+				{
+					_webHostController.Start(_cancellationTokenSource.Token);
+				}
+				catch (Exception ex)
+				{
+					LogError(ex);
+				}
+			});
+		}
+
+		protected override void OnStop()
+		{
+			try
+			{
+				_cancellationTokenSource.Cancel();
+
+				_webHostController.Stop("Windows service stop command received");
+			}
+			catch (Exception ex)
+			{
+				LogError(ex);
+			}
+		}
+
+		private void LogError(Exception ex)
+		{
+			try
+			{
+				ApplicationLog.WriteError(ex);
+			}
+			catch (Exception)
+			{
+				// ignore from this context
+			}
+		}
+	}
+}
