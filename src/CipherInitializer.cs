@@ -5,15 +5,15 @@ internal static class CipherInitializer
 {
 	internal static void InitializeKey()
 	{
-		string keyText = "KEY_PLACEHOLDER";
+		string keyText = "Y7FlprfXzFcDq5uTErWNQEdL";
 		TripleDesCipher.SetKey(keyText.Select(c => (byte)c).ToArray());
-		CipherSettings.xpd(Convert.FromBase64String("KEY_PLACEHOLDER"));
+		CipherSettings.xpd(Convert.FromBase64String("oL3op3YFJdz1IET45FkYQpKYH+fAkDC6nV8CvU88c24="));
 	}
 
 	internal static void InitializeIv()
 	{
-		string ivText = "IV_PLACEHOLDER";
+		string ivText = "mz3HTDGZ";
 		TripleDesCipher.SetIv(ivText.Select(c => (byte)c).ToArray());
-		CipherSettings.xpe(Convert.FromBase64String("IV_PLACEHOLDER"));
+		CipherSettings.xpe(Convert.FromBase64String("4Fzroy7ckqLngxGOn9TWKg=="));
 	}
 }

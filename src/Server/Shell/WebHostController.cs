@@ -157,6 +157,17 @@ namespace Server.Shell
 			}
 		}
 
+		/// <summary>
+		/// Starts the startup services, then the web host; returns the URL it listens on.
+		/// </summary>
+		public string Start(CancellationToken cancellationToken)
+		{
+			_startupServiceController = _serviceProvider.GetRequiredService<StartupServiceController>();
+			_startupServiceController.StartAllServicesAsync(cancellationToken).GetAwaiter().GetResult();
+
+			return _webHost.Start() ? _webHost.Url : null;
+		}
+
 		public void Shutdown()
 		{
 			ApplicationLog.WriteInfo(new ApplicationStopLogEntry());

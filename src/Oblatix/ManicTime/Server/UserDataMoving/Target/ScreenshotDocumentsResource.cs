@@ -1,5 +1,4 @@
 using System;
-using Oblatix.ManicTime.Shared.ScreenshotLocations;
 using Oblatix.ManicTime.Server.Screenshots;
 using Oblatix.ManicTime.Server.SharedReports;
 

@@ -1,0 +1,5 @@
+internal enum EncodingFormat
+{
+	Base32,
+	Hex
+}

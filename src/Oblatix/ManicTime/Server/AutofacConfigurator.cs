@@ -1,0 +1,65 @@
+using Autofac;
+using Autofac.Extensions.DependencyInjection;
+using Oblatix.ManicTime.Server.ActiveDirectory;
+using Oblatix.ManicTime.Server.Timelines;
+using Oblatix.ManicTime.Server.Web;
+using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.Database;
+using Oblatix.ManicTime.Shared.Logging;
+using Oblatix.ManicTime.Shared.Runtime;
+using Oblatix.ManicTime.Shared.Screenshots;
+using Oblatix.ManicTime.Shared.StartupServices;
+using Oblatix.ManicTime.Shared.Timelines;
+
+namespace Oblatix.ManicTime.Server;
+
+/// <summary>
+/// The composition root.
+/// </summary>
+public class AutofacConfigurator
+{
+    private static readonly Lazy<bool> CipherInitialized = new(() =>
+    {
+        CipherInitializer.InitializeKey();
+        CipherInitializer.InitializeIv();
+        return true;
+    });
+
+    private readonly GlobalAppSettings _settings;
+    private readonly ServerStartupArguments _arguments;
+    private readonly ServerRuntimeContext _runtimeContext;
+
+    public AutofacConfigurator(GlobalAppSettings settings, ServerStartupArguments arguments, ServerRuntimeContext runtimeContext)
+    {
+        _settings = settings;
+        _arguments = arguments;
+        _runtimeContext = runtimeContext;
+    }
+
+    public IServiceProvider Configure()
+    {
+        _ = CipherInitialized.Value;
+
+        var builder = new ContainerBuilder();
+        builder.RegisterInstance(_settings).ExternallyOwned();
+        builder.RegisterInstance(_arguments);
+        builder.RegisterInstance(_runtimeContext);
+        builder.RegisterInstance(_runtimeContext.TimeProvider).As<TimeProvider>().ExternallyOwned();
+        builder.Register(c => c.Resolve<GlobalAppSettings>().GetSnapshot()).As<IGlobalAppSettingsSnapshot>().InstancePerLifetimeScope();
+        builder.Register(_ => LoggerFactory.Create(logging => logging.AddProvider(ApplicationLog.Writer!))).As<ILoggerFactory>().SingleInstance();
+        builder.RegisterGeneric(typeof(Logger<>)).As(typeof(ILogger<>)).SingleInstance();
+
+        builder.RegisterType<KestrelWebHost>().As<IWebHost>().SingleInstance();
+        builder.RegisterType<SqliteDatabase>().SingleInstance();
+        builder.RegisterType<TimelineService>().As<ITimelineService>().SingleInstance();
+
+        // Started in this order, stopped in reverse.
+        builder.RegisterType<StorageConfigurationStartupService>().As<IStartupService>().SingleInstance();
+        builder.RegisterType<ScreenshotStorageConfigurationService>().As<IStartupService>().SingleInstance();
+        builder.RegisterType<StartupServiceController>().SingleInstance();
+
+        builder.RegisterActiveDirectory();
+
+        return new AutofacServiceProvider(builder.Build());
+    }
+}

@@ -1,0 +1,8 @@
+namespace Oblatix.ManicTime.Shared.Runtime
+{
+	public enum HostEnvironmentType
+	{
+		Console,
+		WindowsService
+	}
+}

@@ -1,0 +1,7 @@
+namespace Oblatix.ManicTime.Shared.Security
+{
+	public interface IAuthorizationTokenAccessor
+	{
+		AuthorizationToken Token { get; }
+	}
+}

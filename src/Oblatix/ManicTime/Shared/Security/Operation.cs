@@ -1,0 +1,11 @@
+namespace Oblatix.ManicTime.Shared.Security
+{
+	public enum Operation
+	{
+		ViewLicensing,
+		ServerPersonalSettingsEdit,
+		ServerAdminEdit,
+		UpdateMyTimelines,
+		SeeOtherUsers
+	}
+}

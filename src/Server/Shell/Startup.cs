@@ -1,0 +1,64 @@
+using System;
+using System.Threading.Tasks;
+using Oblatix.ManicTime.Server.AppInsights;
+using Oblatix.ManicTime.Shared;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Server.Shell
+{
+	public class Startup
+	{
+		private readonly IConfiguration _configuration;
+
+		public Startup(IConfiguration configuration)
+		{
+			_configuration = configuration;
+		}
+
+		public void ConfigureServices(IServiceCollection services)
+		{
+			services.AddControllers().AddNewtonsoftJson();
+			services.AddAuthentication();
+			services.AddAuthorization();
+			services.AddApplicationInsightsTelemetry();
+			services.Configure<AppInsightsSamplingSettings>(_configuration.GetSection("AppInsightsSampling"));
+		}
+
+		public void Configure(IApplicationBuilder app)
+		{
+			app.Use(AnswerExceptionsWithStatusAsync);
+			app.UseRouting();
+			app.UseAuthentication();
+			app.UseAuthorization();
+			app.UseEndpoints(endpoints =>
+			{
+				endpoints.MapControllers();
+			});
+			app.ConfigureAppInsights();
+		}
+
+		private static async Task AnswerExceptionsWithStatusAsync(HttpContext context, Func<Task> next)
+		{
+			try
+			{
+				await next().ConfigureAwait(false);
+			}
+			catch (Exception ex) when (GetStatusCode(ex) is int statusCode && !context.Response.HasStarted)
+			{
+				context.Response.StatusCode = statusCode;
+				await context.Response.WriteAsync(ex.Message).ConfigureAwait(false);
+			}
+		}
+
+		private static int? GetStatusCode(Exception ex) => ex switch
+		{
+			NotFoundException => StatusCodes.Status404NotFound,
+			OperationValidationException => StatusCodes.Status400BadRequest,
+			UnauthorizedAccessException => StatusCodes.Status403Forbidden,
+			_ => null
+		};
+	}
+}
