@@ -1,0 +1,50 @@
+using Oblatix.ManicTime.Shared.AppSettings;
+
+namespace Server.Tests;
+
+public class SettingsScopeTests
+{
+    [Fact]
+    public async Task AUserScopesRootKeyWinsOverTheGlobalOne()
+    {
+        var folder = Directory.CreateTempSubdirectory("settings-tests-").FullName;
+        var settings = new GlobalAppSettings(Path.Combine(folder, "settings.json"));
+        using (var global = await settings.GetUpdaterForGlobalScopeAsync(CancellationToken.None))
+        {
+            global.Set("AuthenticationType", "Windows");
+            global.Set("LogsDir", "Logs");
+            await global.CommitAsync(CancellationToken.None);
+        }
+        using (var user = await settings.GetUpdaterAsync([SettingsScopes.User(7)], ct: CancellationToken.None))
+        {
+            user.Set("AuthenticationType", "OpenIdConnect");
+            await user.CommitAsync(CancellationToken.None);
+        }
+
+        GlobalAppSettings.ContextScopes.Value = [SettingsScopes.Global, SettingsScopes.User(7)];
+        try
+        {
+            var snapshot = settings.GetSnapshot();
+            Assert.Equal("OpenIdConnect", snapshot.AuthenticationType());
+            Assert.Equal(Path.Combine(folder, "Logs"), snapshot.LogsDir());
+            Assert.Equal("Windows", settings.GetSnapshotForGlobalScope().AuthenticationType());
+            Assert.True(File.Exists(Path.Combine(folder, "Data", "settings", "User-7.json")));
+        }
+        finally
+        {
+            GlobalAppSettings.ContextScopes.Value = null;
+        }
+    }
+
+    [Fact]
+    public async Task UpdatersOfOneScopeDoNotInterleave()
+    {
+        var settings = new GlobalAppSettings(Path.Combine(Directory.CreateTempSubdirectory("settings-tests-").FullName, "settings.json"));
+        var first = await settings.GetUpdaterForGlobalScopeAsync(CancellationToken.None);
+        var second = settings.GetUpdaterForGlobalScopeAsync(CancellationToken.None);
+        Assert.False(second.IsCompleted);
+
+        first.Dispose();
+        (await second).Dispose();
+    }
+}
