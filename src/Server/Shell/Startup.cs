@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Oblatix.ManicTime.Server.AppInsights;
+using Oblatix.ManicTime.Server.Ui;
 using Oblatix.ManicTime.Shared;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -32,10 +33,12 @@ namespace Server.Shell
 			app.Use(AnswerExceptionsWithStatusAsync);
 			app.UseRouting();
 			app.UseAuthentication();
+			app.UseUiRequestsAuthentication();
 			app.UseAuthorization();
 			app.UseEndpoints(endpoints =>
 			{
 				endpoints.MapControllers();
+				endpoints.MapUiRequests();
 			});
 			app.ConfigureAppInsights();
 		}

@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.Logging;
+using Oblatix.ManicTime.Shared.Mediator;
 
 namespace Oblatix.ManicTime.Server.Web;
 
@@ -40,6 +41,11 @@ public class KestrelWebHost : IWebHost, IDisposable
                     var mvc = services.AddControllers();
                     foreach (Assembly assembly in additionalControllerAssemblies)
                         mvc.AddApplicationPart(assembly);
+                    // UI requests: the request types and handlers of the server and the additional assemblies.
+                    var requestTypeCache = new RequestTypeCache([typeof(KestrelWebHost).Assembly, .. additionalControllerAssemblies]);
+                    services.AddSingleton(requestTypeCache);
+                    foreach (var (service, implementation) in requestTypeCache.Handlers)
+                        services.AddTransient(service, implementation);
                 }))
             .Build();
         Url = url;

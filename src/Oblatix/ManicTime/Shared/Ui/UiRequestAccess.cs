@@ -1,0 +1,8 @@
+namespace Oblatix.ManicTime.Shared.Ui
+{
+	public enum UiRequestAccess
+	{
+		Unspecified,
+		Authenticated
+	}
+}
