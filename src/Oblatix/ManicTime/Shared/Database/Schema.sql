@@ -91,7 +91,6 @@ CREATE TABLE IF NOT EXISTS timelines (
 );
 
 CREATE TABLE IF NOT EXISTS tags (
-    tag_id INTEGER PRIMARY KEY AUTOINCREMENT,
     timeline_key TEXT NOT NULL,
     start_time TEXT NOT NULL,
     end_time TEXT NOT NULL,
