@@ -64,3 +64,14 @@ public enum LicenseType
     Trial = 0,
     Registered = 1
 }
+
+internal record LicenseInfo(
+    LicenseKey LicenseType,
+    LicenseDetails Entitlements
+)
+{
+    /// <summary>
+    /// The trial key with no entitlements: inactive, no seats granted.
+    /// </summary>
+    public static readonly LicenseInfo Invalid = new(LicenseKey.Empty, new LicenseDetails(false, null, null, ""));
+}

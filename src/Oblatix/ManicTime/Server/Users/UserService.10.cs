@@ -77,7 +77,7 @@ namespace Oblatix.ManicTime.Server.Users
             using (Profiler.Task("UserService.UpdateNamesFromActiveDirectory", null))
             {
                 foreach (var user in users)
-                    await UpdateUserDetailsFromActiveDirectoryAsync(user, cancellationToken).ConfigureAwait(false);
+                    await UpdateNameFromActiveDirectory(user, cancellationToken).ConfigureAwait(false);
             }
         }
     }

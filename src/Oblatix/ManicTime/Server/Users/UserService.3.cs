@@ -1,4 +1,3 @@
-using Oblatix.ManicTime.Protocol.Models.Users;
 using Oblatix.ManicTime.Server.Licensing;
 using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.AppSettings;

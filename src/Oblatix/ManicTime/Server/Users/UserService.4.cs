@@ -27,7 +27,7 @@ public partial class UserService : IUserService {
 				// The user is saved as deleted before references are removed, and the saved copy
 				// returned by the database is what gets passed on.
 				user = await _userDatabase.SaveAsync(user.Delete(), cancellationToken).ConfigureAwait(false);
-				await RemoveAllUserReferencesAsync(user, cancellationToken).ConfigureAwait(false);
+				await RemoveUserReferencesAsync(user, cancellationToken).ConfigureAwait(false);
 			}
 		}
 	}

@@ -1,5 +1,4 @@
 using Oblatix.ManicTime.Server.Licensing;
-using Oblatix.ManicTime.Server.Options;
 using Oblatix.ManicTime.Shared.Profiling;
 using Oblatix.ManicTime.Shared.Users;
 
@@ -59,7 +58,7 @@ namespace Oblatix.ManicTime.Server.Users
                                 username: userSource.Username ?? "",
                                 name: existingUser.Name,
                                 userKey: existingUser.UserKey,
-                                archived: null),
+                                email: null),
                             cancellationToken).ConfigureAwait(false);
 
                         existingUser = updatedUser;
@@ -85,10 +84,10 @@ namespace Oblatix.ManicTime.Server.Users
 
         public async Task<bool> IsUserCountBelowLicenseLimitAsync(CancellationToken cancellationToken)
         {
-            var licenseInfo = _licenseReader.Read();
+            var licenseInfo = _licenseReader.ResolveLicense();
 
             var serverUsers = await _userDatabase.GetAsync(UserDatabaseQuery.All with { IncludeArchived = false }, cancellationToken).ConfigureAwait(false);
-            return serverUsers.Length < (licenseInfo?.Limits.MaxUsers ?? 1);
+            return serverUsers.Length < (licenseInfo?.Entitlements.SeatCount ?? 1);
         }
 
         public async Task<ServerUser?> LockUserAsync(IUserSource user, CancellationToken cancellationToken)

@@ -39,7 +39,7 @@ public partial class UserService : IUserService
 
         foreach (var user in deletedUsers)
         {
-            await RemoveAllUserReferencesAsync(user, cancellationToken).ConfigureAwait(false);
+            await RemoveUserReferencesAsync(user, cancellationToken).ConfigureAwait(false);
         }
     }
 }

@@ -31,7 +31,7 @@ namespace Oblatix.ManicTime.Server.Users
             var userContext = new UserContext(user, AuthorizationToken.NotSet, SettingsScopes.User(user.UserId));
             using (var userContextScope = _userContextScopeFactory.Create(userContext))
             {
-                await DeleteUserTimelinesAsync(user.UserId, cancellationToken).ConfigureAwait(false);
+                await DeleteUserTimelines(user.UserId, cancellationToken).ConfigureAwait(false);
 
                 await _serverRoleDatabase.RemoveUserFromAllServerRolesAsync(user.UserId, cancellationToken);
                 await _leaveService.DeleteAllForUserAsync(user.UserId, cancellationToken);
@@ -47,9 +47,9 @@ namespace Oblatix.ManicTime.Server.Users
                     await _annualLeaveDatabase.DeleteAsync(annualLeave.Id, CancellationToken.None).ConfigureAwait(false);
                 }
 
-                // In single-tenant mode the tenant-wide leave types, tag combination lists and
-                // assignments are cleared too, not just the user's.
-                if (_multitenancySettings.Enabled == false)
+                // In multitenant mode the user is the tenant: the tenant-wide leave types, tag
+                // combination lists and assignments go with the user.
+                if (_multitenancySettings.Enabled == true)
                 {
                     // Remove leave types
                     await _leaveTypeDatabase.DeleteAllForTenantAsync(cancellationToken).ConfigureAwait(false);
@@ -77,7 +77,7 @@ namespace Oblatix.ManicTime.Server.Users
             }
 
             // Remove custom work-time settings
-            await DeleteCustomWorkTimeSettingsAsync(user.UserId, cancellationToken).ConfigureAwait(false);
+            await DeleteCustomWorkTime(user.UserId, cancellationToken).ConfigureAwait(false);
 
             // Remove screenshots
             await _screenshotsDiagnosticsService.DeleteScreenshotsForUserAsync(user.UserId.ToString(), cancellationToken).ConfigureAwait(false);

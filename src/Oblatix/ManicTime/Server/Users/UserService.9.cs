@@ -9,7 +9,6 @@ using Oblatix.ManicTime.Shared.Logging;
 using Oblatix.ManicTime.Shared.Profiling;
 using Oblatix.ManicTime.Shared.Users;
 using Oblatix.ManicTime.Server.Settings;
-using Oblatix.ManicTime.Server.Users.Windows;
 
 namespace Oblatix.ManicTime.Server.Users
 {

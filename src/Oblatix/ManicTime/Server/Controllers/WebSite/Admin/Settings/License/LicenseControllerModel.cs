@@ -63,7 +63,7 @@ namespace Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.License
                 return null;
             }
 
-            if (license.LicenseType.Kind == LicenseKind.Trial)
+            if (license.LicenseType.Kind == LicenseType.Trial)
             {
                 return new LicenseViewModel
                 {

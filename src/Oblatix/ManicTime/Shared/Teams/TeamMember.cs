@@ -1,0 +1,4 @@
+namespace Oblatix.ManicTime.Shared.Teams
+{
+	public record TeamMember(int UserId, bool IsManager);
+}

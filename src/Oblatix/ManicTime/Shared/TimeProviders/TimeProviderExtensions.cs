@@ -1,0 +1,12 @@
+using System;
+
+namespace Oblatix.ManicTime.Shared.TimeProviders
+{
+	public static class TimeProviderExtensions
+	{
+		/// <summary>
+		/// The provider's current UTC time as a DateTime of the given kind.
+		/// </summary>
+		public static DateTime GetUtcDateTimeNow(this TimeProvider timeProvider, DateTimeKind kind) => DateTime.SpecifyKind(timeProvider.GetUtcNow().UtcDateTime, kind);
+	}
+}

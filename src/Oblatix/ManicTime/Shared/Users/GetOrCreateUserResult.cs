@@ -1,0 +1,4 @@
+namespace Oblatix.ManicTime.Shared.Users
+{
+	public record GetOrCreateUserResult(ServerUser ServerUser, bool Existing);
+}

@@ -1,0 +1,10 @@
+namespace Oblatix.ManicTime.Shared.Users
+{
+	public enum ServerUserOperation
+	{
+		Edit,
+		Delete,
+		ChangeEmail,
+		ResetPassword
+	}
+}
