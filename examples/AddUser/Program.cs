@@ -8,6 +8,7 @@ using Oblatix.ManicTime.Server.Users;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.Logging;
 using Oblatix.ManicTime.Shared.Runtime;
+using Oblatix.ManicTime.Shared.Screenshots;
 using Oblatix.ManicTime.Shared.StartupServices;
 
 if (args.Length < 4 || args[0] != "--settings")
@@ -19,6 +20,7 @@ if (args.Length < 4 || args[0] != "--settings")
 var arguments = ServerStartupArguments.Parse(args);
 var settings = new GlobalAppSettings(arguments.SettingsFile);
 ApplicationLog.Initialize(new FileLoggerWriter(settings.GetSnapshotForGlobalScope().LogsDir()));
+FileServer.Initialize(settings);
 var services = AutofacConfiguratorFactory.Create(settings, arguments, new ServerRuntimeContext(TimeProvider.System)).Configure();
 await services.GetRequiredService<StartupServiceController>().StartAllServicesAsync(CancellationToken.None);
 

@@ -23,7 +23,6 @@ public sealed class ServerContainer : IDisposable
         Settings = new GlobalAppSettings(file);
         ApplicationLog.Initialize(new FileLoggerWriter(Settings.GetSnapshotForGlobalScope().LogsDir()));
         FileServer.Initialize(Settings);
-        Directory.CreateDirectory(Settings.GetSnapshotForGlobalScope().DataDir());
         Provider = AutofacConfiguratorFactory.Create(Settings, new ServerStartupArguments(file), new ServerRuntimeContext(timeProvider ?? TimeProvider.System)).Configure();
         Get<StartupServiceController>().StartAllServicesAsync(CancellationToken.None).GetAwaiter().GetResult();
     }

@@ -1,12 +1,17 @@
 using System;
 using System.Threading.Tasks;
 using Oblatix.ManicTime.Server.AppInsights;
+using Oblatix.ManicTime.Server.Security;
 using Oblatix.ManicTime.Server.Ui;
 using Oblatix.ManicTime.Shared;
+using Oblatix.ManicTime.Shared.AppSettings;
+using Microsoft.AspNetCore.DataProtection;
+using Microsoft.AspNetCore.DataProtection.KeyManagement;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 
 namespace Server.Shell
 {
@@ -24,6 +29,9 @@ namespace Server.Shell
 			services.AddControllers().AddNewtonsoftJson();
 			services.AddAuthentication();
 			services.AddAuthorization();
+			services.AddDataProtection();
+			services.AddOptions<KeyManagementOptions>().Configure<IGlobalAppSettingsSnapshot, ILoggerFactory>(
+				(options, snapshot, loggerFactory) => options.XmlRepository = new XmlElementRepository(snapshot, loggerFactory));
 			services.AddApplicationInsightsTelemetry();
 			services.Configure<AppInsightsSamplingSettings>(_configuration.GetSection("AppInsightsSampling"));
 		}
@@ -33,6 +41,7 @@ namespace Server.Shell
 			app.Use(AnswerExceptionsWithStatusAsync);
 			app.UseRouting();
 			app.UseAuthentication();
+			app.UseMiddleware<UserContextMiddleware>();
 			app.UseUiRequestsAuthentication();
 			app.UseAuthorization();
 			app.UseEndpoints(endpoints =>

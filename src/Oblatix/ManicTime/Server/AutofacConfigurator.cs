@@ -1,6 +1,7 @@
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Oblatix.ManicTime.Server.ActiveDirectory;
+using Oblatix.ManicTime.Server.Authentication.ManicTime;
 using Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.MyTimelines;
 using Oblatix.ManicTime.Server.Timelines;
 using Oblatix.ManicTime.Server.Web;
@@ -78,6 +79,7 @@ public class AutofacConfigurator
         builder.RegisterType<VisibleUsersChecker>().SingleInstance();
         builder.RegisterType<LicenseResolver>().SingleInstance();
         builder.RegisterType<LicenseDataProvider>().SingleInstance();
+        builder.RegisterType<LicenseWriter>().SingleInstance();
         builder.RegisterType<UserContextScopeFactory>().As<IUserContextScopeFactory>().As<IUserAccessor>().As<IAuthorizationTokenAccessor>().SingleInstance();
         builder.RegisterType<MultitenancySettings>().As<IMultitenancySettings>().SingleInstance();
         builder.RegisterType<UserDatabase>().As<IUserDatabase>().SingleInstance();
@@ -99,6 +101,7 @@ public class AutofacConfigurator
         builder.RegisterType<ScreenshotStorageConfigurationService>().As<IStartupService>().SingleInstance();
         builder.RegisterType<StartupServiceController>().SingleInstance();
 
+        builder.RegisterModule<ManicTimeAuthenticationModule>();
         builder.RegisterActiveDirectory();
 
         // My timelines: the merge into the server tag timeline.

@@ -34,6 +34,7 @@ namespace Oblatix.ManicTime.Shared.Database
 		/// </summary>
 		public async Task EnsureSchemaAsync(CancellationToken cancellationToken)
 		{
+			Directory.CreateDirectory(Path.GetDirectoryName(DatabasePath)!);
 			using Stream stream = typeof(SqliteDatabase).Assembly.GetManifestResourceStream("Schema.sql")!;
 			using StreamReader reader = new StreamReader(stream);
 			await ExecuteAsync(await reader.ReadToEndAsync(cancellationToken).ConfigureAwait(false), cancellationToken).ConfigureAwait(false);

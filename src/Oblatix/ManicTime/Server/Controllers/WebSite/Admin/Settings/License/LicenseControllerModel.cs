@@ -3,7 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.License.Infralution;
 using Oblatix.ManicTime.Shared;
-using Oblatix.ManicTime.Shared.Common;
 using Oblatix.ManicTime.Shared.Security;
 using JetBrains.Annotations;
 using Microsoft.AspNetCore.Authorization;
