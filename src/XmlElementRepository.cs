@@ -72,7 +72,7 @@ internal class XmlElementRepository : IXmlRepository
         }
         catch (Exception ex)
         {
-            _logger.LogError(ex, "Unable to parse security key found at {path}; removing {path}", path);
+            _logger.LogError(ex, "Unable to parse security key found at {path}; removing {path}", path, path);
             File.Delete(path);
         }
         return null;

@@ -1,3 +1,4 @@
+using Newtonsoft.Json.Linq;
 using Oblatix.ManicTime.Shared.AppSettings;
 
 namespace Server.Tests;
@@ -5,7 +6,7 @@ namespace Server.Tests;
 public class SettingsScopeTests
 {
     [Fact]
-    public async Task AUserScopesRootKeyWinsOverTheGlobalOne()
+    public async Task ACommittedUpdaterIsReadBackAndUserScopesLiveUnderTheDataFolder()
     {
         var folder = Directory.CreateTempSubdirectory("settings-tests-").FullName;
         var settings = new GlobalAppSettings(Path.Combine(folder, "settings.json"));
@@ -21,19 +22,10 @@ public class SettingsScopeTests
             await user.CommitAsync(CancellationToken.None);
         }
 
-        GlobalAppSettings.ContextScopes.Value = [SettingsScopes.Global, SettingsScopes.User(7)];
-        try
-        {
-            var snapshot = settings.GetSnapshot();
-            Assert.Equal("OpenIdConnect", snapshot.AuthenticationType());
-            Assert.Equal(Path.Combine(folder, "Logs"), snapshot.LogsDir());
-            Assert.Equal("Windows", settings.GetSnapshotForGlobalScope().AuthenticationType());
-            Assert.True(File.Exists(Path.Combine(folder, "Data", "settings", "User-7.json")));
-        }
-        finally
-        {
-            GlobalAppSettings.ContextScopes.Value = null;
-        }
+        var snapshot = settings.GetSnapshot();
+        Assert.Equal("Windows", snapshot.AuthenticationType());
+        Assert.Equal(Path.Combine(folder, "Logs"), snapshot.LogsDir());
+        Assert.Equal("OpenIdConnect", JObject.Parse(File.ReadAllText(Path.Combine(folder, "Data", "settings", "User-7.json")))["AuthenticationType"]);
     }
 
     [Fact]

@@ -1,12 +1,7 @@
+using System.Net;
 using Microsoft.Extensions.DependencyInjection;
-using Oblatix.ManicTime.Server;
-using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.Database;
-using Oblatix.ManicTime.Shared.Logging;
-using Oblatix.ManicTime.Shared.Runtime;
-using Oblatix.ManicTime.Shared.Screenshots;
 using Oblatix.ManicTime.Shared.ServerTagging;
-using Oblatix.ManicTime.Shared.StartupServices;
 using Oblatix.ManicTime.Shared.Tagging;
 using Oblatix.ManicTime.Shared.Timelines;
 using Oblatix.ManicTime.Shared.Timelines.Locking;
@@ -17,21 +12,13 @@ public class TimelineMergeTests
 {
     private static readonly DateTime Day = new(2026, 3, 2, 0, 0, 0, DateTimeKind.Utc);
 
-    private static async Task<(IServiceProvider, SqliteDatabase)> StartAsync()
+    private static async Task<SqliteDatabase> AddTimelinesAsync(IServiceProvider services)
     {
-        var file = Path.Combine(Directory.CreateTempSubdirectory("server-tests-").FullName, "settings.json");
-        File.WriteAllText(file, "{}");
-        var settings = new GlobalAppSettings(file);
-        FileServer.Initialize(settings);
-        Directory.CreateDirectory(settings.GetSnapshotForGlobalScope().DataDir());
-        ApplicationLog.Initialize(new FileLoggerWriter(settings.GetSnapshotForGlobalScope().LogsDir()));
-        var services = AutofacConfiguratorFactory.Create(settings, new ServerStartupArguments(file), new ServerRuntimeContext(TimeProvider.System)).Configure();
-        await services.GetRequiredService<StartupServiceController>().StartAllServicesAsync(CancellationToken.None);
         var database = services.GetRequiredService<SqliteDatabase>();
         foreach (var (key, owner, schema) in new[] { ("st1", 1, ServerTagTimelineService.ServerTagsSchemaName), ("src1", 1, "Other"), ("src2", 2, "Other") })
             await database.ExecuteAsync("INSERT INTO timelines (timeline_key, owner_id, schema_name, updated_utc_time) VALUES ($k, $o, $s, $t)",
                 CancellationToken.None, ("$k", key), ("$o", owner), ("$s", schema), ("$t", Day));
-        return (services, database);
+        return database;
     }
 
     private static Task AddTagAsync(SqliteDatabase database, string key, double from, double to, string tags) =>
@@ -41,7 +28,9 @@ public class TimelineMergeTests
     [Fact]
     public async Task ReplaceCopiesSourceTagsAndReplacesOnlyOverlappingTargetTags()
     {
-        var (services, database) = await StartAsync();
+        using var container = new ServerContainer();
+        var services = container.Provider;
+        var database = await AddTimelinesAsync(services);
         await AddTagAsync(database, "st1", 8, 9, "kept before");
         await AddTagAsync(database, "st1", 9.5, 11, "overlapped");
         await AddTagAsync(database, "st1", 12, 13, "kept after");
@@ -60,8 +49,8 @@ public class TimelineMergeTests
     [Fact]
     public async Task ASecondHolderOfTheSameKeyTimesOutAnotherKeyDoesNotWait()
     {
-        var (services, _) = await StartAsync();
-        var locks = services.GetRequiredService<TimelineLockService>();
+        using var container = new ServerContainer();
+        var locks = container.Get<TimelineLockService>();
 
         var held = await locks.LockTimelineForUpdateAsync("a", TimeSpan.Zero, CancellationToken.None);
         await Assert.ThrowsAsync<TimeoutException>(() => locks.LockTimelineForUpdateAsync("a", TimeSpan.FromMilliseconds(50), CancellationToken.None));
@@ -71,12 +60,24 @@ public class TimelineMergeTests
     }
 
     [Fact]
-    public async Task GetServerTagTimelineFindsTheOwnersServerTagsTimelineOrNull()
+    public async Task MergeOverHttpCopiesTheTagsAndDeletesTheSourceOrIsRefused()
     {
-        var (services, _) = await StartAsync();
-        var serverTagTimelines = services.GetRequiredService<ServerTagTimelineService>();
+        using var server = new RunningServer();
+        await server.AddUserAsync("admin@example.com");
+        var database = await AddTimelinesAsync(server.Services);
+        await AddTagAsync(database, "st1", 9, 10, "old");
+        await AddTagAsync(database, "src1", 9.5, 10.5, "new");
+        var admin = server.SignedIn("admin@example.com");
+        Task<HttpResponseMessage> MergeAsync(string key) => admin.PostAsync($"ui-api/myTimelines/{key}/merge", null);
 
-        Assert.Equal("st1", (await serverTagTimelines.GetServerTagTimelineAsync(1, CancellationToken.None))?.TimelineKey);
-        Assert.Null(await serverTagTimelines.GetServerTagTimelineAsync(2, CancellationToken.None));
+        Assert.Equal(HttpStatusCode.OK, (await MergeAsync("src1")).StatusCode);
+        Assert.Equal(["new"], await database.QueryAsync("SELECT tags FROM tags WHERE timeline_key = 'st1'", r => r.GetString(0), CancellationToken.None));
+        Assert.Null(await server.Services.GetRequiredService<ITimelineService>().GetTimelineAsync("src1"));
+
+        Assert.Equal(HttpStatusCode.NotFound, (await MergeAsync("src1")).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await MergeAsync("st1")).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await MergeAsync("src2")).StatusCode);
+        await server.SqlAsync("UPDATE server_roles SET operations = 'ViewLicensing'");
+        Assert.Equal(HttpStatusCode.Forbidden, (await MergeAsync("src2")).StatusCode);
     }
 }

@@ -58,4 +58,13 @@ public sealed class UiRequestsTests : IDisposable
 
         Assert.Equal(status, response.StatusCode);
     }
+
+    [Fact]
+    public async Task AnAuthenticatedRequestIsAnsweredWithValidCredentials()
+    {
+        await _server.AddUserAsync("admin@example.com");
+        var response = await _server.SignedIn("admin@example.com").PostAsync("ui-api/requests/" + nameof(SecretRequest), new StringContent("{}", Encoding.UTF8, "application/json"));
+
+        Assert.Equal("""{"text":"secret"}""", await response.Content.ReadAsStringAsync());
+    }
 }
