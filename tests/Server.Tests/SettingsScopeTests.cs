@@ -1,12 +1,15 @@
-using Newtonsoft.Json.Linq;
+using Oblatix.ManicTime.Server.Security;
 using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.Authentication;
+using Oblatix.ManicTime.Shared.Security;
+using Oblatix.ManicTime.Shared.Users;
 
 namespace Server.Tests;
 
 public class SettingsScopeTests
 {
     [Fact]
-    public async Task ACommittedUpdaterIsReadBackAndUserScopesLiveUnderTheDataFolder()
+    public async Task ACommittedUpdaterIsReadBackAndAUserScopesRootKeyWinsInItsContext()
     {
         var folder = Directory.CreateTempSubdirectory("settings-tests-").FullName;
         var settings = new GlobalAppSettings(Path.Combine(folder, "settings.json"));
@@ -25,7 +28,9 @@ public class SettingsScopeTests
         var snapshot = settings.GetSnapshot();
         Assert.Equal("Windows", snapshot.AuthenticationType());
         Assert.Equal(Path.Combine(folder, "Logs"), snapshot.LogsDir());
-        Assert.Equal("OpenIdConnect", JObject.Parse(File.ReadAllText(Path.Combine(folder, "Data", "settings", "User-7.json")))["AuthenticationType"]);
+        var user7 = new UserContext(new ServerUser { UserId = 7 }, AuthorizationToken.NotSet, SettingsScopes.Global, SettingsScopes.User(7));
+        using (new UserContextScopeFactory().Create(user7))
+            Assert.Equal("OpenIdConnect", settings.GetSnapshot().AuthenticationType());
     }
 
     [Fact]
