@@ -1,6 +1,7 @@
 // Creates and activates a built-in ("ManicTime") user in the server's database, through the server's own container:
 //   dotnet run --project examples/AddUser -- --settings PATH EMAIL PASSWORD [NAME]
 // The first user created is the administrator.
+using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
 using Oblatix.ManicTime.Server;
 using Oblatix.ManicTime.Server.Security;
@@ -9,6 +10,7 @@ using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.Logging;
 using Oblatix.ManicTime.Shared.Runtime;
 using Oblatix.ManicTime.Shared.Screenshots;
+using Oblatix.ManicTime.Shared.Users;
 using Oblatix.ManicTime.Shared.StartupServices;
 
 if (args.Length < 4 || args[0] != "--settings")
@@ -29,7 +31,17 @@ var tokenGenerator = services.GetRequiredService<TokenGenerator>();
 string email = args[2], password = args[3], name = args.Length > 4 ? args[4] : args[2];
 string lockSecret = tokenGenerator.Generate();
 
-var created = await userService.CreateUserAsync(userService.CreateUserSource(email, name, lockSecret: lockSecret), CancellationToken.None);
+ServerUser created;
+try
+{
+    created = await userService.CreateUserAsync(userService.CreateUserSource(email, name, lockSecret: lockSecret), CancellationToken.None);
+}
+catch (SqliteException e) when (e.SqliteErrorCode == 19)
+{
+    Console.Error.WriteLine($"Not created: a user with the e-mail {email} already exists.");
+    return 1;
+}
+
 var user = await userService.UnlockUserAsync(
     userService.CreateUserSource(email, name, password, tokenGenerator.Generate(), tokenGenerator.Generate(), lockSecret), CancellationToken.None);
 

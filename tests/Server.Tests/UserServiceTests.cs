@@ -1,3 +1,4 @@
+using Microsoft.Data.Sqlite;
 using Newtonsoft.Json.Linq;
 using Oblatix.ManicTime.Server.Security;
 using Oblatix.ManicTime.Server.Security.ServerRoles;
@@ -64,6 +65,21 @@ public class UserServiceTests
 
         Assert.Equal(("ManicTime", "ann@example.com", "Ann", false), (created.UserType, created.UserKey, created.DisplayName, created.Archived));
         Assert.Equal("lock", TripleDesCipher.Decrypt((await users.GetAsync(Mt("ann@example.com")))!.LockSecret!));
+    }
+
+    [Fact]
+    public async Task CreateUserRefusesTheEmailOfALiveUserButNotOfADeletedOne()
+    {
+        using var s = new ServerContainer();
+        var users = s.Get<IUserService>();
+        var ann = await AddUser(s, "ann@example.com");
+
+        await Assert.ThrowsAsync<SqliteException>(() => users.CreateUserAsync(users.CreateUserSource("Ann@example.com", lockSecret: "l"), default));
+        Assert.Equal(ann, await users.GetAsync(Mt("ann@example.com")));
+
+        await users.DeleteUserAsync(ann, default);
+        await users.CreateUserAsync(users.CreateUserSource("ann@example.com", lockSecret: "l"), default);
+        Assert.NotEqual(ann.UserId, (await users.GetAsync(Mt("ann@example.com")))!.UserId);
     }
 
     [Theory]
@@ -138,9 +154,9 @@ public class UserServiceTests
         var users = s.Get<IUserService>();
         var ann = await AddUser(s, "ann@example.com");
 
-        await users.ChangeUserEmailAsync(ann.UserId, "new@example.com", default);
-        var changed = (await users.GetAsync(Mt("new@example.com")))!;
-        Assert.Equal((ann.UserId, "new@example.com", ann.Password), (changed.UserId, changed.Username, changed.Password));
+        await users.ChangeUserEmailAsync(ann.UserId, "New@Example.com", default);
+        var changed = (await users.GetAsync(Mt("NEW@example.com")))!;
+        Assert.Equal((ann.UserId, "New@Example.com", ann.Password), (changed.UserId, changed.Username, changed.Password));
         Assert.NotEqual(ann.Token, changed.Token);
         Assert.Null(await users.GetAsync(Mt("ann@example.com")));
 
@@ -211,7 +227,8 @@ public class UserServiceTests
     public async Task DeleteRemovesEverythingTheUserOwnsAndTenantRowsOnlyUnderMultitenancy(bool multitenant, int tenantRowsLeft)
     {
         var workTime = JObject.Parse("{ CustomWorkTime: [ { UserIds: [2] }, { UserIds: [3], Hours: 8 } ] }");
-        using var s = new ServerContainer(new JObject { ["MultitenancyEnabled"] = multitenant, ["WorkTime"] = workTime });
+        var emailReports = JArray.Parse("[ { UserId: 2 }, { UserId: 3 } ]");
+        using var s = new ServerContainer(new JObject { ["MultitenancyEnabled"] = multitenant, ["WorkTime"] = workTime, ["EmailReports"] = emailReports });
         var users = s.Get<IUserService>();
         var (admin, ann, bob) = (await AddUser(s, "a@example.com"), await AddUser(s, "ann@example.com"), await AddUser(s, "bob@example.com"));
         foreach (var user in new[] { ann, bob })
@@ -230,6 +247,7 @@ public class UserServiceTests
         var customWorkTime = s.Settings.GetSnapshotForGlobalScope().GetWorkTimeCustomWorkTime().Single();
         Assert.Equal([3], customWorkTime.UserIds);
         Assert.Equal(8, (int)customWorkTime.OtherValues["Hours"]);
+        Assert.Equal([3], s.Settings.GetSnapshotForGlobalScope().GetValue("EmailReports")!.Select(r => (int)r["UserId"]!));
         Assert.False(Directory.Exists(screenshots));
         using (s.Get<IUserContextScopeFactory>().Create(new UserContext(bob, AuthorizationToken.NotSet, SettingsScopes.User(ann.UserId))))
             Assert.Null(s.Settings.GetSnapshot().GetValue("Theme"));

@@ -21,19 +21,26 @@ public static class ServerSettingsExtensions
     }
 
     /// <summary>
-    /// Removes the user's EmailReports entries, logging each.
+    /// Removes the user's EmailReports entries, logging each. The list is a root key of the settings
+    /// file, so an updater of another scope edits it through its global scope.
     /// </summary>
     public static void CollectUserEmailReportGarbage(this IGlobalAppSettingsUpdater updater, int userId, ILogger logger, TimeProvider timeProvider)
     {
+        if (updater is AppSettingsUpdater scoped)
+            updater = scoped.GlobalScope;
+
         if (updater.GetValue("EmailReports") is not JArray reports)
             return;
 
-        foreach (var report in reports.Where(r => r.Value<int?>("UserId") == userId).ToArray())
+        var removed = reports.Where(r => r.Value<int?>("UserId") == userId).ToArray();
+        foreach (var report in removed)
         {
             logger.LogInformation("Email report of user {userId} removed at {time}: {report}", userId, timeProvider.GetUtcNow(), report.ToString(Formatting.None));
             report.Remove();
         }
 
-        updater.SetValue("EmailReports", reports);
+        // Unchanged settings are not written.
+        if (removed.Length > 0)
+            updater.SetValue("EmailReports", reports);
     }
 }

@@ -56,7 +56,7 @@ public partial class UserService : IUserService
         user = user.UserType switch
         {
             "ManicTime" => user.Update(
-                email, user.Name, email, null),
+                email, user.Name, email.ToLowerInvariant(), null),
             "Windows" => user.Update(
                 user.Username, user.DisplayName, user.UserKey, email),
             _ => throw new UserNotFoundException()

@@ -73,7 +73,7 @@ namespace Oblatix.ManicTime.Shared.AppSettings
 			string file = GetScopeFile(scopes.Last());
 			SemaphoreSlim scopeLock = _scopeLocks.GetOrAdd(file, _ => new SemaphoreSlim(1, 1));
 			await scopeLock.WaitAsync(ct).ConfigureAwait(false);
-			return new AppSettingsUpdater(Read(file), BaseDirectory, file, scopeLock);
+			return new AppSettingsUpdater(Read(file), BaseDirectory, file, scopeLock, file == SettingsFile ? null : this);
 		}
 
 		private string GetScopeFile(SettingsScope scope)

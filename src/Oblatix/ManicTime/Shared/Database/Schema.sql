@@ -19,6 +19,9 @@ CREATE TABLE IF NOT EXISTS users (
     deleted INTEGER NOT NULL DEFAULT 0
 );
 
+-- One live user per (user type, key); a user marked deleted frees its key.
+CREATE UNIQUE INDEX IF NOT EXISTS users_live_key ON users (user_type, user_key) WHERE deleted = 0;
+
 CREATE TABLE IF NOT EXISTS server_roles (
     role_id INTEGER PRIMARY KEY AUTOINCREMENT,
     name TEXT NOT NULL,
