@@ -10,8 +10,8 @@ using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.Logging;
 using Oblatix.ManicTime.Shared.Runtime;
 using Oblatix.ManicTime.Shared.Screenshots;
-using Oblatix.ManicTime.Shared.Users;
 using Oblatix.ManicTime.Shared.StartupServices;
+using Oblatix.ManicTime.Shared.Users;
 
 if (args.Length < 4 || args[0] != "--settings")
 {

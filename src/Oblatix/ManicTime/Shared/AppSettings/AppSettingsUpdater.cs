@@ -42,7 +42,7 @@ namespace Oblatix.ManicTime.Shared.AppSettings
 			_changed = true;
 		}
 
-		public void Delete(string key) => _changed |= Values.Remove(key);
+		public void Delete(string key) => Values.Remove(key);
 
 		public IEnumerable<string> GetAllRootKeys() => Values.Properties().Select(p => p.Name).ToArray();
 
