@@ -189,6 +189,9 @@ internal static class CryptoHelpers {
             }
             return bytes;
         }
+        if (text.Length < 2) {
+            return bytes;
+        }
         bytes[0] = (byte)(StringTable.xrp(23724).IndexOf(text[0]) | StringTable.xrp(23724).IndexOf(text[1]) << 5);
         return bytes;
     }
@@ -326,7 +329,7 @@ internal static class CryptoHelpers {
                 System.IO.File.Delete(path);
             }
         } catch (System.Exception ex) {
-            if (!RethrowOnDelete) {
+            if (RethrowOnDelete) {
                 throw;
             }
             string message = string.Format(ErrorMessages.wae, ex.Message, path);

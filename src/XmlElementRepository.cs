@@ -30,9 +30,9 @@ internal class XmlElementRepository : IXmlRepository
         if (!dir.Exists)
             return Array.Empty<System.Xml.Linq.XElement>();
 
-        // Only top-level entries are read; any entry that fails to decrypt or parse is deleted by
+        // Only top-level .xml files are read; any entry that fails to decrypt or parse is deleted by
         // ReadElement and left out of the result.
-        return dir.EnumerateFileSystemInfos("*", SearchOption.TopDirectoryOnly)
+        return dir.EnumerateFiles("*.xml", SearchOption.TopDirectoryOnly)
             .Select(ReadElement)
             .Where(e => e is not null)
             .Cast<System.Xml.Linq.XElement>()

@@ -26,6 +26,8 @@ public class SignInTests
         Assert.Equal(HttpStatusCode.OK, (await server.SignedIn("admin@example.com").GetAsync("ui-api/setup")).StatusCode);
         var later = server.SignedIn("later@example.com");
         Assert.Equal(HttpStatusCode.Forbidden, (await later.GetAsync("ui-api/setup")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await later.GetAsync("ui-api/setup/checkUser?clientUsername=admin@example.com")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await later.PostAsync("ui-api/setup", null)).StatusCode);
         Assert.Equal(HttpStatusCode.NoContent, (await later.GetAsync("ui-api/license")).StatusCode);
     }
 

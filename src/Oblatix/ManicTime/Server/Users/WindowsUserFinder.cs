@@ -70,7 +70,7 @@ namespace Oblatix.ManicTime.Server.Users
 			try
 			{
 				using var principalContext = new PrincipalContext(contextType);
-				var user = UserPrincipal.FindByIdentity(principalContext, identity);
+				using var user = UserPrincipal.FindByIdentity(principalContext, identity);
 				if (user != null)
 				{
 					// Falls back to the account name when no display name is set.

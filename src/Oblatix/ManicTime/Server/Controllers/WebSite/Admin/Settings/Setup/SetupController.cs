@@ -48,6 +48,8 @@ public class SetupController : Controller
     [HttpGet("checkUser")]
     public async Task<object> CheckUser(string clientUsername, string? clientPassword, bool updateClientPassword, CancellationToken cancellationToken)
     {
+        _authorizationTokenAccessor.Token.AssertAuthorized(Operation.ServerAdminEdit);
+
         try
         {
             if (string.IsNullOrEmpty(clientUsername))
@@ -93,6 +95,8 @@ public class SetupController : Controller
     [HttpPost("")]
     public object Post(CancellationToken cancellationToken)
     {
+        _authorizationTokenAccessor.Token.AssertAuthorized(Operation.ServerAdminEdit);
+
         Response.ContentType = MediaTypes.ApplicationJson;
         Response.Headers.Append("Content-Disposition", "attachment; filename=ManicTimeTrackerSettings.json");
 
