@@ -12,12 +12,12 @@ internal static class CipherSettings
 	private static byte[] _key;
 	private static byte[] _iv;
 
-	internal static void xpd(byte[] key)
+	internal static void SetKey(byte[] key)
 	{
 		_key = key;
 	}
 
-	internal static void xpe(byte[] iv)
+	internal static void SetIv(byte[] iv)
 	{
 		_iv = iv;
 	}

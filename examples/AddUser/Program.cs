@@ -36,7 +36,7 @@ try
 {
     created = await userService.CreateUserAsync(userService.CreateUserSource(email, name, lockSecret: lockSecret), CancellationToken.None);
 }
-catch (SqliteException e) when (e.SqliteErrorCode == 19)
+catch (SqliteException e) when (e.SqliteErrorCode == SQLitePCL.raw.SQLITE_CONSTRAINT)
 {
     Console.Error.WriteLine($"Not created: a user with the e-mail {email} already exists.");
     return 1;
