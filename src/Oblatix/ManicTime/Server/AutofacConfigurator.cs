@@ -72,7 +72,6 @@ public class AutofacConfigurator
         builder.RegisterType<SqliteDatabase>().SingleInstance();
         builder.RegisterType<TimelineService>().As<ITimelineService>().SingleInstance();
 
-        // Users, their storage, the user context and the licence seat limit.
         builder.Register(c => new AutofacServiceProvider(c.Resolve<ILifetimeScope>())).As<IServiceProvider>().ExternallyOwned();
         builder.RegisterType<UserService>().As<IUserService>().SingleInstance();
         builder.RegisterType<WindowsUserFinder>().As<IWindowsUserFinder>().SingleInstance();
@@ -104,7 +103,6 @@ public class AutofacConfigurator
         builder.RegisterModule<ManicTimeAuthenticationModule>();
         builder.RegisterActiveDirectory();
 
-        // My timelines: the merge into the server tag timeline.
         builder.RegisterType<ServerTagTimelineService>().SingleInstance();
         builder.RegisterType<TagImportService>().SingleInstance();
         builder.RegisterType<TimelineLockService>().SingleInstance();

@@ -41,7 +41,7 @@ public class KestrelWebHost : IWebHost, IDisposable
                     var mvc = services.AddControllers();
                     foreach (Assembly assembly in additionalControllerAssemblies)
                         mvc.AddApplicationPart(assembly);
-                    // UI requests: the request types and handlers of the server and the additional assemblies.
+                    // The UI request types and their handlers, of the server and of the additional assemblies.
                     var requestTypeCache = new RequestTypeCache([typeof(KestrelWebHost).Assembly, .. additionalControllerAssemblies]);
                     services.AddSingleton(requestTypeCache);
                     foreach (var (service, implementation) in requestTypeCache.Handlers)
